@@ -94,10 +94,14 @@ namespace ACLSettings
                 if (_process != null)
                 {
                     _process.WaitForExit();
+                    // Under Mono WaitForExit returns at once for a service that this launcher did
+                    // not start, so the wait goes on until the service's window is gone.
+                    while (BackgroundService.IsServiceRunning())
+                        Thread.Sleep(500);
                     // Reached only when an existing service process was waited on; a deliberate
                     // command close ends the launcher here, while any other exit falls through to
                     // restart the service.
-                    if (GetCloseReason() == (int)BackgroundService.CloseReason.CommandClose)
+                    if (GetCloseReason() == BackgroundService.CLOSE_REASON_STOPSERVICE)
                         return;
                 }
             }

@@ -169,6 +169,17 @@ namespace AutoCallLocker
 
         private StartupForm _startUpForm;
 
+        /// <summary>
+        /// The Log window opened from the settings screen; while it is open, the samples and the
+        /// lock changes show there.
+        /// </summary>
+        public Logging Logging { get; set; }
+
+        private bool IsLogging
+        {
+            get { return Logging != null && !Logging.IsDisposed; }
+        }
+
         private int _closeReason;
         #endregion
 
@@ -362,6 +373,11 @@ namespace AutoCallLocker
             // Feeds the filter on every sample. The window follows the current Sensitivity, with
             // the same 20 - Sensitivity rule as in the constructor.
             _filter.Update(lightSensor, accVector, 20 - Settings.Sensitivity);
+            if (IsLogging)
+            {
+                Logging.RefreshLightSensorStatus(lightSensor, _filter.MovingAverageLightSensor);
+                Logging.RefreshAccelerometerSatus(accVector, _filter.MovingAverageAccelerometer);
+            }
             bool newLockState = false;
             if (Settings.UseAccelerometer)
             {
@@ -452,6 +468,10 @@ namespace AutoCallLocker
 
             #region Gui
             GuiUpdateLockedStatus(_locked);
+            if (IsLogging)
+            {
+                Logging.SetDebugText(_locked ? "Locked" : "Unlocked");
+            }
             #endregion
 
             _prvLockedState = _locked;

@@ -52,7 +52,7 @@ namespace AutoCallLocker
 		static Settings()
 		{
 			// Load the settings if there's an xml file, else load the defaults then save them
-			_settingsPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+			_settingsPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			_settingsPath += "\\Settings.xml";
 			if(!File.Exists(_settingsPath) || !LoadSettings())
 				CreateDefault();

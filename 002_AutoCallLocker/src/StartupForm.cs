@@ -4,6 +4,7 @@ namespace AutoCallLocker
     using System.ComponentModel;
     using System.Windows.Forms;
     using System.Drawing;
+    using ManagedService;
 
     /// <summary>
     /// Settings screen. Each box and spinner writes to Settings as soon as it changes, but
@@ -471,6 +472,8 @@ namespace AutoCallLocker
 
         private void btnLog_Click(object sender, EventArgs e)
         {
+            _backGroundService.Logging = new Logging();
+            _backGroundService.Logging.Show();
         }
 
 

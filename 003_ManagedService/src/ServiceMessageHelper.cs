@@ -12,7 +12,7 @@ namespace ManagedService
     {
         public static  void SendMessage(String serviceGuid, Int32 message, Int32 Wparam, Int32 Lparam)
         {
-            IntPtr serverMessageQueue = SystemCalls.FindWindow(IntPtr.Zero, serviceGuid);
+            IntPtr serverMessageQueue = SystemUtils.FindWindow(IntPtr.Zero, serviceGuid);
             Microsoft.WindowsCE.Forms.Message msg = Microsoft.WindowsCE.Forms.Message.Create(serverMessageQueue, message, new IntPtr(Wparam), new IntPtr(Lparam));
             // Send waits until the service's window procedure has handled the message; the Post
             // overload below queues it and returns at once.
@@ -27,7 +27,7 @@ namespace ManagedService
 
         public static void PostMessage(String serviceGuid, Int32 message, Int32 Wparam, Int32 Lparam)
         {
-            IntPtr serverMessageQueue = SystemCalls.FindWindow(IntPtr.Zero, serviceGuid);
+            IntPtr serverMessageQueue = SystemUtils.FindWindow(IntPtr.Zero, serviceGuid);
             Microsoft.WindowsCE.Forms.Message msg = Microsoft.WindowsCE.Forms.Message.Create(serverMessageQueue, message, new IntPtr(Wparam), new IntPtr(Lparam));
             MessageWindow.PostMessage(ref msg);
         }
