@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
@@ -38,12 +39,13 @@ namespace ManagedService
         }
 
         /// <summary>
-        /// Puts an entry named name in the phone's StartUp folder that starts the running
+        /// Puts an entry named name in the phone's StartUp folder that starts the calling program's
         /// executable with the phone.
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void CreateAutoStartEntry(string name)
         {
-            SHCreateShortcut(GetAutoStartEntryPath(name), Assembly.GetEntryAssembly().Location);
+            SHCreateShortcut(GetAutoStartEntryPath(name), Assembly.GetCallingAssembly().Location);
         }
 
         public static void DeleteAutoStartEntry(string name)
