@@ -5,8 +5,7 @@ using System;
 namespace Microsoft.WindowsCE.Forms
 {
     /// <summary>
-    /// A window message: the window it is for, its number and its two parameters, and the result
-    /// that the window procedure leaves for a sender that waits.
+    /// A window message: the window it is for, its number and its two parameters.
     /// </summary>
     public struct Message
     {
@@ -14,7 +13,6 @@ namespace Microsoft.WindowsCE.Forms
         public int Msg { get; set; }
         public IntPtr WParam { get; set; }
         public IntPtr LParam { get; set; }
-        public IntPtr Result { get; set; }
 
         public static Message Create(IntPtr hWnd, int msg, IntPtr wparam, IntPtr lparam)
         {

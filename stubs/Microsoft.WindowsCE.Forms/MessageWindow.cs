@@ -72,7 +72,7 @@ namespace Microsoft.WindowsCE.Forms
         /// </summary>
         public static void SendMessage(ref Message m)
         {
-            Deliver(ref m, true);
+            Deliver(m, true);
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace Microsoft.WindowsCE.Forms
         /// </summary>
         public static void PostMessage(ref Message m)
         {
-            Deliver(ref m, false);
+            Deliver(m, false);
         }
 
         public void Dispose()
@@ -106,7 +106,7 @@ namespace Microsoft.WindowsCE.Forms
             File.WriteAllText(WindowFile(_hwnd), Process.GetCurrentProcess().Id + " " + ((IPEndPoint)_listener.LocalEndpoint).Port + "\n" + _text + "\n");
         }
 
-        private static void Deliver(ref Message m, bool wait)
+        private static void Deliver(Message m, bool wait)
         {
             MessageWindow window;
             lock (_windows)
@@ -115,7 +115,7 @@ namespace Microsoft.WindowsCE.Forms
             }
             if (window != null)
             {
-                window.Handle(ref m, wait);
+                window.Dispatch(m, wait);
                 return;
             }
             try
@@ -132,7 +132,7 @@ namespace Microsoft.WindowsCE.Forms
                     writer.Flush();
                     if (wait)
                     {
-                        m.Result = new IntPtr(new BinaryReader(client.GetStream()).ReadInt64());
+                        client.GetStream().ReadByte();
                     }
                 }
             }
@@ -142,17 +142,19 @@ namespace Microsoft.WindowsCE.Forms
             }
         }
 
-        private void Handle(ref Message m, bool wait)
+        /// <summary>
+        /// Runs WndProc on the window's thread: at once for a send (waiting for that thread), or
+        /// queued for a post.
+        /// </summary>
+        private void Dispatch(Message m, bool wait)
         {
-            Message message = m;
             if (!wait)
             {
-                _control.BeginInvoke((MethodInvoker)delegate { WndProc(ref message); });
+                _control.BeginInvoke((MethodInvoker)delegate { WndProc(ref m); });
             }
             else if (_control.InvokeRequired)
             {
-                _control.Invoke((MethodInvoker)delegate { WndProc(ref message); });
-                m = message;
+                _control.Invoke((MethodInvoker)delegate { WndProc(ref m); });
             }
             else
             {
@@ -180,10 +182,10 @@ namespace Microsoft.WindowsCE.Forms
                         BinaryReader reader = new BinaryReader(client.GetStream());
                         bool wait = reader.ReadBoolean();
                         Message m = Message.Create(_hwnd, reader.ReadInt32(), new IntPtr(reader.ReadInt64()), new IntPtr(reader.ReadInt64()));
-                        Handle(ref m, wait);
+                        Dispatch(m, wait);
                         if (wait)
                         {
-                            new BinaryWriter(client.GetStream()).Write(m.Result.ToInt64());
+                            client.GetStream().WriteByte(1);
                         }
                     }
                     catch (Exception)

@@ -18,12 +18,6 @@ namespace Microsoft.WindowsMobile.Status
 
     public class ChangeEventArgs : EventArgs
     {
-        public ChangeEventArgs(object newValue)
-        {
-            NewValue = newValue;
-        }
-
-        public object NewValue { get; private set; }
     }
 
     public delegate void ChangeEventHandler(object sender, ChangeEventArgs args);
@@ -88,7 +82,7 @@ namespace Microsoft.WindowsMobile.Status
             _value = value;
             if (Changed != null)
             {
-                Changed(this, new ChangeEventArgs(value));
+                Changed(this, new ChangeEventArgs());
             }
         }
 
