@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -34,11 +35,23 @@ namespace AutoCallLocker.Tests
             return XDocument.Load(SettingsFile).Descendants("add").Single(a => (string)a.Attribute("key") == key).Attribute("value").Value;
         }
 
-        private static void Press(SpinCtrl spin, int x)
+        private static void Press(SpinCtrl spin, int x, int releaseX = -1)
         {
-            MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, x, 5, 0);
-            Call(typeof(Control), spin, "OnMouseDown", e);
-            Call(typeof(Control), spin, "OnMouseUp", e);
+            Call(typeof(Control), spin, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, 5, 0));
+            Call(typeof(Control), spin, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, releaseX < 0 ? x : releaseX, 5, 0));
+        }
+
+        /// <summary>
+        /// Paints the control into a bitmap and gives the rows that hold a bright pixel.
+        /// </summary>
+        private static int[] BrightRows(Control control)
+        {
+            using (Bitmap bitmap = new Bitmap(control.Width, control.Height))
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
+                Call(typeof(Control), control, "OnPaint", new PaintEventArgs(g, control.ClientRectangle));
+                return Enumerable.Range(0, bitmap.Height).Where(y => Enumerable.Range(0, bitmap.Width).Any(x => bitmap.GetPixel(x, y).GetBrightness() > 0.3f)).ToArray();
+            }
         }
 
         [Fact]
@@ -53,7 +66,8 @@ namespace AutoCallLocker.Tests
             Process service = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false });
             try
             {
-                Assert.True(WaitFor(() => BackgroundService.IsServiceRunning() && File.Exists(SettingsFile)
+                Assert.True(WaitFor(() => BackgroundService.IsServiceRunning()
+                    && File.Exists(SettingsFile) && File.ReadAllText(SettingsFile).Contains("</configuration>")
                     && Registry.LocalMachine.OpenSubKey(ServiceKey) != null
                     && exe.Equals(Registry.LocalMachine.OpenSubKey(ServiceKey).GetValue("Executable"))));
                 Assert.Equal("60", SettingsValue("AccelerometerAngle"));
@@ -76,6 +90,7 @@ namespace AutoCallLocker.Tests
                 UseDefaultLockSettings();
                 BackgroundService.CreateInstance();
                 File.Delete(Path.Combine(DeviceDir, "leds"));
+                Registry.LocalMachine.OpenSubKey("System\\State\\", true).DeleteValue("Touchlock");
                 Write("accelerometer", "0 0.9 0.1");
                 Write("PhoneCallTalking", "1");
                 Assert.True(WaitFor(() => Touchlock == 1 && Read("power") == "idle" && Read("speaker") == "off"));
@@ -152,6 +167,9 @@ namespace AutoCallLocker.Tests
                 Press(sensitivity, 10);
                 Press(sensitivity, 10);
                 Assert.Equal(0, Settings.Sensitivity);
+                Press(sensitivity, 80, 10);
+                Pump(700);
+                Assert.Equal(1, Settings.Sensitivity);
 
                 Field<Button>(form, "btnHide").PerformClick();
                 Assert.Empty(Application.OpenForms.OfType<StartupForm>());
@@ -217,6 +235,33 @@ namespace AutoCallLocker.Tests
                 Assert.Equal("", debug.Text + sensor.Text + accel.Text);
                 logging.Close();
                 Field<Button>(form, "btnHide").PerformClick();
+            });
+        }
+
+        [Fact]
+        public void LabelsAndSpinnersWithoutABackgroundDrawTextAtTheTop()
+        {
+            OnUiThread(() =>
+            {
+                Form plain = new Form();
+                plain.BackColor = Color.Black;
+                TransparentLabel label = new TransparentLabel();
+                SpinCtrl spin = new SpinCtrl();
+                label.Size = new Size(150, 60);
+                label.ForeColor = Color.White;
+                label.Text = "AutoCallLocker";
+                spin.Size = new Size(100, 25);
+                plain.Controls.Add(label);
+                plain.Controls.Add(spin);
+                foreach (ContentAlignment alignment in new[] { ContentAlignment.TopCenter, ContentAlignment.TopRight })
+                {
+                    label.TextAlign = alignment;
+                    int[] rows = BrightRows(label);
+                    Assert.NotEmpty(rows);
+                    Assert.True(rows.Max() < 25);
+                }
+                Assert.NotEmpty(BrightRows(spin));
+                plain.Dispose();
             });
         }
 

@@ -100,7 +100,7 @@ namespace AutoCallLocker.Tests
             get
             {
                 RegistryKey key = Registry.LocalMachine.OpenSubKey("System\\State\\");
-                int touchlock = (int)key.GetValue("Touchlock");
+                int touchlock = (int)key.GetValue("Touchlock", 0);
                 key.Close();
                 return touchlock;
             }

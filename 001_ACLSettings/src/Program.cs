@@ -136,9 +136,8 @@ namespace ACLSettings
             {
                 return 0;
             }
-            // The cast assumes the CloseReason value exists and is stored as an integer; a missing
-            // value makes the cast throw.
-            int reason = (int)key.GetValue("CloseReason");
+            // A missing CloseReason value reads as 0, which restarts the service.
+            int reason = (int)key.GetValue("CloseReason", 0);
             key.Close();
             return reason;
         }

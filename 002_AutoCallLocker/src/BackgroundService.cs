@@ -129,9 +129,8 @@ namespace AutoCallLocker
                 int tmpSensorValue = 0;
                 LightSensor.LightSensorGetIlluminance(ref tmpSensorValue);
                 // Illuminance is put on a log scale, ten times the natural log. For example, 100
-                // becomes 46. A reading of 0 gives negative infinity, and the int cast of that is
-                // not defined.
-                int lightSensorValue = (int)(10 * Math.Log(tmpSensorValue));
+                // becomes 46. A reading of 0 counts as 1, so darkness gives 0.
+                int lightSensorValue = (int)(10 * Math.Log(Math.Max(tmpSensorValue, 1)));
                 return lightSensorValue;
             }
         }
@@ -239,9 +238,8 @@ namespace AutoCallLocker
             {
                 return false;
             }
-            // A missing Touchlock value makes this cast throw, and so does a value that is not an
-            // int.
-            bool state = (int)rk.GetValue("Touchlock") == 1;
+            // A missing Touchlock value, or one that is not an int, counts as unlocked.
+            bool state = Equals(rk.GetValue("Touchlock"), 1);
             rk.Close();
             return state;
         }

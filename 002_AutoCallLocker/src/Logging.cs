@@ -11,10 +11,10 @@ namespace AutoCallLocker
         /// </summary>
         class Value
         {
-            private double _min;
+            private double _min = double.MaxValue;
             public double Min { get { return _min; } }
 
-            private double _max;
+            private double _max = double.MinValue;
             public double Max { get { return _max; } }
 
             private double _val;
@@ -24,7 +24,7 @@ namespace AutoCallLocker
             {
                 // A raw reading times 90 gives degrees, so 0.5 becomes 45.
                 _val = newVal * 90;
-                // Min and Max start at 0, so Min never goes above 0 and Max never goes below 0.
+                // Min and Max start past either end, so the first reading sets both.
                 if (_val < this.Min)
                     _min = _val;
                 if (_val > this.Max)

@@ -54,12 +54,12 @@ namespace AutoCallLocker
 
                     case ContentAlignment.TopRight:
                         format.Alignment = StringAlignment.Far;
-                        format.LineAlignment = StringAlignment.Far;
+                        format.LineAlignment = StringAlignment.Near;
                         break;
 
                     case ContentAlignment.TopCenter:
                         format.Alignment = StringAlignment.Center;
-                        format.LineAlignment = StringAlignment.Center;
+                        format.LineAlignment = StringAlignment.Near;
                         break;
                 }
             }
@@ -126,8 +126,8 @@ namespace AutoCallLocker
         /// </summary>
         protected override void OnMouseDown(MouseEventArgs e)
         {
-            // Press and release are tested separately. A finger that slides across x=40 before
-            // lifting releases the other side, so the timer that was started keeps running.
+            // A finger that slides across x=40 before lifting still stops the timer it started,
+            // because the release stops both.
             if (e.X < 40)
             {
                 LeftPress();
@@ -140,14 +140,8 @@ namespace AutoCallLocker
 
         protected override void OnMouseUp(MouseEventArgs e)
         {
-            if (e.X < 40)
-            {
-                LeftRelease();
-            }
-            else
-            {
-                RightRelease();
-            }
+            LeftRelease();
+            RightRelease();
         }
 
 
@@ -157,8 +151,8 @@ namespace AutoCallLocker
         /// <param name="e">The PaintEventArgs</param>
         protected override void OnPaint(PaintEventArgs e)
         {
-            // Only when there is a background is anything visible drawn. The off-screen path fills
-            // a bitmap that is never copied to the screen.
+            // With a background the control draws straight on the screen; without one it draws
+            // into an off-screen bitmap on the parent's colour and then copies that to the screen.
             if (HasBackground)
             {
                 DrawText(e);
@@ -180,7 +174,12 @@ namespace AutoCallLocker
                     {
                         g.FillRectangle(pb, this.ClientRectangle);
                     }
+                    PaintEventArgs pe = new PaintEventArgs(g, this.ClientRectangle);
+                    DrawText(pe);
+                    DrawButtonRight(pe);
+                    DrawButtonLeft(pe);
                 }
+                e.Graphics.DrawImage(this.off_screen, 0, 0);
             }
         }
 

@@ -636,6 +636,7 @@ namespace AutoCallLocker
            var about = new About();
            // Modal: the settings form waits until the About dialog closes.
            about.ShowDialog();
+           about.Dispose();
         }
 
         #endregion

@@ -47,12 +47,12 @@ namespace AutoCallLocker
 
                     case ContentAlignment.TopRight:
                         format.Alignment = StringAlignment.Far;
-                        format.LineAlignment = StringAlignment.Far;
+                        format.LineAlignment = StringAlignment.Near;
                         break;
 
                     case ContentAlignment.TopCenter:
                         format.Alignment = StringAlignment.Center;
-                        format.LineAlignment = StringAlignment.Center;
+                        format.LineAlignment = StringAlignment.Near;
                         break;
                 }
             }
@@ -66,8 +66,8 @@ namespace AutoCallLocker
         /// <param name="e">The PaintEventArgs</param>
         protected override void OnPaint(PaintEventArgs e)
         {
-            // Only the background path draws text. Otherwise the control fills an off-screen
-            // bitmap that never reaches the screen.
+            // With a background the text is drawn straight on the screen; without one it is drawn
+            // into an off-screen bitmap on the parent's colour, which is then copied to the screen.
             if (HasBackground)
             {
                 using (SolidBrush b = new SolidBrush(this.ForeColor))
@@ -93,7 +93,12 @@ namespace AutoCallLocker
                     {
                         g.FillRectangle(pb, this.ClientRectangle);
                     }
+                    using (SolidBrush b = new SolidBrush(this.ForeColor))
+                    {
+                        g.DrawString(this.Text, this.Font, b, this.ClientRectangle, format);
+                    }
                 }
+                e.Graphics.DrawImage(this.off_screen, 0, 0);
             }
         }
 

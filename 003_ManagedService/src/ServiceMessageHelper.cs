@@ -5,8 +5,7 @@ namespace ManagedService
 {
     /// <summary>
     /// Locates the service's window by title on every call, so a service that has not yet created
-    /// its message window (or has exited) is not found; nothing here checks the handle before using
-    /// it.
+    /// its message window (or has exited) is not found; PostMessage then posts nothing.
     /// </summary>
     public static class ServiceMessageHelper
     {
@@ -28,6 +27,9 @@ namespace ManagedService
         public static void PostMessage(String serviceGuid, Int32 message, Int32 Wparam, Int32 Lparam)
         {
             IntPtr serverMessageQueue = SystemUtils.FindWindow(IntPtr.Zero, serviceGuid);
+            // A zero handle would post to the calling thread's own queue, so nothing is posted.
+            if (serverMessageQueue == IntPtr.Zero)
+                return;
             Microsoft.WindowsCE.Forms.Message msg = Microsoft.WindowsCE.Forms.Message.Create(serverMessageQueue, message, new IntPtr(Wparam), new IntPtr(Lparam));
             MessageWindow.PostMessage(ref msg);
         }

@@ -36,16 +36,15 @@ namespace AutoCallLocker.SamsungMobileSdk
 
 		public delegate void ChangeEventHandler(SmiOrientation orientation);
 		/// <summary>
-		/// Uses the same native entry point as RegisterOnStateHandler but passes only the handler,
-		/// so the argument layout differs from that call.
+		/// Has an entry point of its own, which takes only the handler.
 		/// </summary>
-		[DllImport("SamsungMobileSDK_1.dll", EntryPoint = "SmiOrientationRegisterOnStateHandler")]
+		[DllImport("SamsungMobileSDK_1.dll", EntryPoint = "SmiOrientationRegisterOnChangeHandler")]
 		public static extern SmiResultCode RegisterOnChangeHandler(ChangeEventHandler handler);
 
 		/// <summary>
-		/// Uses the same entry point as UnregisterOnStateHandler but passes no state argument.
+		/// Has an entry point of its own, which takes no state argument.
 		/// </summary>
-		[DllImport("SamsungMobileSDK_1.dll", EntryPoint = "SmiOrientationUnregisterOnStateHandler")]
+		[DllImport("SamsungMobileSDK_1.dll", EntryPoint = "SmiOrientationUnregisterOnChangeHandler")]
 		public static extern SmiResultCode UnregisterOnChangeHandler();
 	}
 }

@@ -8,7 +8,6 @@ namespace AutoCallLocker.SamsungMobileSdk
     /// </summary>
 	internal static class Vibrator
 	{
-        static int _millisecondsTimeout = 0;
 		/// <summary>
 		/// Serialises vibration threads so one thread's ON and OFF never interleave with another's.
 		/// </summary>
@@ -84,13 +83,13 @@ namespace AutoCallLocker.SamsungMobileSdk
                 return;
             }
 
-			_millisecondsTimeout = millisecondsTimeout;
-			// A separate thread keeps the Sleep below off the caller's thread.
-			var thread = new Thread(new ThreadStart(VibrateThread));
-			thread.Start();
+			// A separate thread keeps the Sleep below off the caller's thread; each thread gets its
+			// own duration.
+			var thread = new Thread(new ParameterizedThreadStart(VibrateThread));
+			thread.Start(millisecondsTimeout);
 		}
 
-		private static void VibrateThread()
+		private static void VibrateThread(object millisecondsTimeout)
 		{
 			lock (thisLock)
 			{
@@ -101,7 +100,7 @@ namespace AutoCallLocker.SamsungMobileSdk
 				SetLedStatus(Status.ON, cLeds);
 
 				// Wait for it
-				Thread.Sleep(_millisecondsTimeout);
+				Thread.Sleep((int)millisecondsTimeout);
 
 				// Turn OFF the vibration
 				SetLedStatus(Status.OFF, cLeds);
