@@ -83,7 +83,7 @@ namespace AutoCallLocker.Tests
         }
 
         [Fact]
-        public void CallLocksOnTiltAndLowLightUnlesAlwaysUnlockAndUnlocksWhenItEnds()
+        public void CallLocksOnTiltAndLowLightUnlessAlwaysUnlockAndUnlocksWhenItEnds()
         {
             OnUiThread(() =>
             {
@@ -197,7 +197,7 @@ namespace AutoCallLocker.Tests
                 };
                 closer.Start();
 
-                Call(typeof(Control), Field<TransparentLabel>(form, "transparentLabel1"), "OnClick", EventArgs.Empty);
+                Call(typeof(Control), Field<TransparentLabel>(form, "lblAbout"), "OnClick", EventArgs.Empty);
                 Assert.NotNull(shown);
                 Assert.Equal(DialogResult.OK, shown.DialogResult);
                 Assert.Empty(Application.OpenForms.OfType<About>());

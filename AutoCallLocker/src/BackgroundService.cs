@@ -122,15 +122,15 @@ namespace AutoCallLocker
             }
         }
 
-        public int LigthSensorVal
+        public int LightSensorVal
         {
             get
             {
-                int tmpSensorValue = 0;
-                LightSensor.LightSensorGetIlluminance(ref tmpSensorValue);
+                int illuminance = 0;
+                LightSensor.LightSensorGetIlluminance(ref illuminance);
                 // Illuminance is put on a log scale, ten times the natural log. For example, 100
                 // becomes 46. A reading of 0 counts as 1, so darkness gives 0.
-                int lightSensorValue = (int)(10 * Math.Log(Math.Max(tmpSensorValue, 1)));
+                int lightSensorValue = (int)(10 * Math.Log(Math.Max(illuminance, 1)));
                 return lightSensorValue;
             }
         }
@@ -153,7 +153,7 @@ namespace AutoCallLocker
                 {
                     // Test mode drives the full lock logic, but Lock/UnlockPhone only set the flag
                     // and do not write the registry.
-                    SetNewLockStatus(LigthSensorVal, AccVector);
+                    SetNewLockStatus(LightSensorVal, AccVector);
                     StartSampleTimer();
                     UpdateLockedStatus(true);
                 }
@@ -217,7 +217,7 @@ namespace AutoCallLocker
                 // The sampler is started only while talking. When the call ends it is stopped and
                 // the screen is unlocked.
                 Fast();
-                SetNewLockStatus(LigthSensorVal, AccVector);
+                SetNewLockStatus(LightSensorVal, AccVector);
                 StartSampleTimer();
                 UpdateLockedStatus(true);
             }
@@ -307,7 +307,7 @@ namespace AutoCallLocker
         SystemState _statePhoneActiveCount;
 
         /// <summary>
-        /// RegisterPhoneHandelers
+        /// Registers the phone handlers
         /// </summary>
         private void StartPhoneHandlers()
         {
@@ -374,21 +374,21 @@ namespace AutoCallLocker
             if (IsLogging)
             {
                 Logging.RefreshLightSensorStatus(lightSensor, _filter.MovingAverageLightSensor);
-                Logging.RefreshAccelerometerSatus(accVector, _filter.MovingAverageAccelerometer);
+                Logging.RefreshAccelerometerStatus(accVector, _filter.MovingAverageAccelerometer);
             }
-            bool newLockState = false;
+            bool lockOnAccelerometer = false;
             if (Settings.UseAccelerometer)
             {
-                newLockState = MustLockOnAccelerometer(_filter.MovingAverageAccelerometer);
+                lockOnAccelerometer = MustLockOnAccelerometer(_filter.MovingAverageAccelerometer);
             }
                 // The light sensor locks on its own when the filtered value is below
                 // LightIntensity. Either sensor alone is enough to lock.
-                bool newLockState2 = false;
+                bool lockOnLight = false;
                 if ((Settings.UseLightSensor) && (_filter.MovingAverageLightSensor < Settings.LightIntensity))
                 {
-                    newLockState2 = true;
+                    lockOnLight = true;
                 }
-            if (newLockState||newLockState2)
+            if (lockOnAccelerometer||lockOnLight)
             {
                 LockPhone();
             }
@@ -402,7 +402,7 @@ namespace AutoCallLocker
 
         private void RefreshSamples(object sender, EventArgs e)
         {
-            int lightSensorVal = LigthSensorVal;
+            int lightSensorVal = LightSensorVal;
             AutoCallLocker.SamsungMobileSdk.Accelerometer.Vector accVector = AccVector;
 
             // KeepUnlocked overrides the sensors on every tick.

@@ -81,7 +81,7 @@ namespace AutoCallLocker
             SetTxtSensorCursorToTextEnd();
         }
 
-        public void RefreshAccelerometerSatus(AutoCallLocker.SamsungMobileSdk.Accelerometer.Vector accVector, AutoCallLocker.SamsungMobileSdk.Accelerometer.Vector filteredVector)
+        public void RefreshAccelerometerStatus(AutoCallLocker.SamsungMobileSdk.Accelerometer.Vector accVector, AutoCallLocker.SamsungMobileSdk.Accelerometer.Vector filteredVector)
         {
 
             _X.Refresh(accVector.x);

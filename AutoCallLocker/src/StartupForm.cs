@@ -43,7 +43,7 @@ namespace AutoCallLocker
         private TransparentLabel lblSensitivity;
         private TransparentCheckBox cbToggleSpeakerPhone;
         private TransparentLabel lblSamsung;
-        private TransparentLabel transparentLabel1;
+        private TransparentLabel lblAbout;
 
         #endregion
 
@@ -97,7 +97,7 @@ namespace AutoCallLocker
             this.spnAccelerometerAngle = new AutoCallLocker.SpinCtrl();
             this.cbToggleSpeakerPhone = new AutoCallLocker.TransparentCheckBox();
             this.lblSamsung = new AutoCallLocker.TransparentLabel();
-            this.transparentLabel1 = new AutoCallLocker.TransparentLabel();
+            this.lblAbout = new AutoCallLocker.TransparentLabel();
             this.SuspendLayout();
             // 
             // btnLog
@@ -190,7 +190,7 @@ namespace AutoCallLocker
             this.btnClose.Size = new System.Drawing.Size(77, 22);
             this.btnClose.TabIndex = 49;
             this.btnClose.Text = "Close";
-            this.btnClose.Click += new System.EventHandler(this.btnExit_Click);
+            this.btnClose.Click += new System.EventHandler(this.btnClose_Click);
             // 
             // cbHapticFeedback
             // 
@@ -200,7 +200,7 @@ namespace AutoCallLocker
             this.cbHapticFeedback.Size = new System.Drawing.Size(204, 20);
             this.cbHapticFeedback.TabIndex = 52;
             this.cbHapticFeedback.Text = "Haptic feedback";
-            this.cbHapticFeedback.CheckStateChanged += new System.EventHandler(this.cbNotifyLockingState_CheckStateChanged);
+            this.cbHapticFeedback.CheckStateChanged += new System.EventHandler(this.cbHapticFeedback_CheckStateChanged);
             // 
             // cbLoadOnsystemStart
             // 
@@ -324,16 +324,16 @@ namespace AutoCallLocker
             this.lblSamsung.Text = "Designed for Samsung Omnia I900";
             this.lblSamsung.TextAlign = System.Drawing.ContentAlignment.TopCenter;
             // 
-            // transparentLabel1
+            // lblAbout
             // 
-            this.transparentLabel1.Font = new System.Drawing.Font("Tahoma", 14F, System.Drawing.FontStyle.Bold);
-            this.transparentLabel1.ForeColor = System.Drawing.Color.DarkSlateBlue;
-            this.transparentLabel1.Location = new System.Drawing.Point(7, 3);
-            this.transparentLabel1.Name = "transparentLabel1";
-            this.transparentLabel1.Size = new System.Drawing.Size(20, 19);
-            this.transparentLabel1.TabIndex = 85;
-            this.transparentLabel1.Text = "?";
-            this.transparentLabel1.Click += new System.EventHandler(this.lblAbout_Click);
+            this.lblAbout.Font = new System.Drawing.Font("Tahoma", 14F, System.Drawing.FontStyle.Bold);
+            this.lblAbout.ForeColor = System.Drawing.Color.DarkSlateBlue;
+            this.lblAbout.Location = new System.Drawing.Point(7, 3);
+            this.lblAbout.Name = "lblAbout";
+            this.lblAbout.Size = new System.Drawing.Size(20, 19);
+            this.lblAbout.TabIndex = 85;
+            this.lblAbout.Text = "?";
+            this.lblAbout.Click += new System.EventHandler(this.lblAbout_Click);
             // 
             // StartupForm
             // 
@@ -341,7 +341,7 @@ namespace AutoCallLocker
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
             this.BackColor = System.Drawing.Color.Black;
             this.ClientSize = new System.Drawing.Size(240, 400);
-            this.Controls.Add(this.transparentLabel1);
+            this.Controls.Add(this.lblAbout);
             this.Controls.Add(this.lblSamsung);
             this.Controls.Add(this.cbToggleSpeakerPhone);
             this.Controls.Add(this.cbUseLightSensor);
@@ -554,7 +554,7 @@ namespace AutoCallLocker
             Settings.UseLightSensor = this.cbUseLightSensor.Checked;
         }
 
-        private void cbNotifyLockingState_CheckStateChanged(object sender, EventArgs e)
+        private void cbHapticFeedback_CheckStateChanged(object sender, EventArgs e)
         {
             Settings.EnableHapticFeedback = this.cbHapticFeedback.Checked;
         }
@@ -606,7 +606,7 @@ namespace AutoCallLocker
             this.Close();
         }
 
-        private void btnExit_Click(object sender, EventArgs e)
+        private void btnClose_Click(object sender, EventArgs e)
         {
             // Test mode is not stopped here; StartupForm_Closing does that on both paths.
             Settings.Save();

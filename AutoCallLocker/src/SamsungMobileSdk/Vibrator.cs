@@ -4,7 +4,7 @@ namespace AutoCallLocker.SamsungMobileSdk
     using System.Threading;
 
     /// <summary>
-    /// Wrapper class to use the Vibrrator of Samsung Omnia(i900)
+    /// Wrapper class to use the Vibrator of Samsung Omnia(i900)
     /// </summary>
 	internal static class Vibrator
 	{
