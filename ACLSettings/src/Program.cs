@@ -20,7 +20,7 @@ namespace ACLSettings
 
         public const int NATIVE_ERROR_ALREADY_EXISTS = 183;
 
-        private const int MSG_ACTIVATE_SETTINGS = 6032;
+        private const int MSG_ACTIVATE_SETTINGS = BackgroundService.WM_STARTGUI;
 
         private const String RegBaseKey = "Software\\ManagedServices\\";
 

@@ -99,7 +99,7 @@ namespace AutoCallLocker
             RegisterBackgroundService();
             // Higher Sensitivity gives a smaller filter argument. For example, Sensitivity 5 gives
             // 15.
-            _filter = new Filter(20 - Settings.Sensitivity);
+            _filter = new Filter(Settings.SensitivityMax - Settings.Sensitivity);
             _updateSampleTimer = new Timer();
             StartPhoneHandlers();
 
@@ -369,8 +369,8 @@ namespace AutoCallLocker
             }
 
             // Feeds the filter on every sample. The window follows the current Sensitivity, with
-            // the same 20 - Sensitivity rule as in the constructor.
-            _filter.Update(lightSensor, accVector, 20 - Settings.Sensitivity);
+            // the same SensitivityMax - Sensitivity rule as in the constructor.
+            _filter.Update(lightSensor, accVector, Settings.SensitivityMax - Settings.Sensitivity);
             if (IsLogging)
             {
                 Logging.RefreshLightSensorStatus(lightSensor, _filter.MovingAverageLightSensor);

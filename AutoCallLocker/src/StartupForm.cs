@@ -429,16 +429,16 @@ namespace AutoCallLocker
             // Ranges: light intensity 0 to 100, angle 0 to 90, sensitivity 0 to 20. The stored
             // value is assigned before the limits.
             spnLightIntensity.Value = Settings.LightIntensity;
-            spnLightIntensity.Maximum = 100;
-            spnLightIntensity.Minimum = 0;
+            spnLightIntensity.Maximum = Settings.LightIntensityMax;
+            spnLightIntensity.Minimum = Settings.LightIntensityMin;
 
             spnAccelerometerAngle.Value = Settings.AccelerometerAngle;
-            spnAccelerometerAngle.Maximum = 90;
-            spnAccelerometerAngle.Minimum = 0;
+            spnAccelerometerAngle.Maximum = Settings.AccelerometerAngleMax;
+            spnAccelerometerAngle.Minimum = Settings.AccelerometerAngleMin;
 
             spnSensitivity.Value = Settings.Sensitivity;
-            spnSensitivity.Maximum = 20;
-            spnSensitivity.Minimum = 0;
+            spnSensitivity.Maximum = Settings.SensitivityMax;
+            spnSensitivity.Minimum = Settings.SensitivityMin;
 
             // The indicator always starts as unlocked, whatever state the service is in.
             this.UpdateLockedStatusGUI(false);
