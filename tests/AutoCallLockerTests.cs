@@ -127,13 +127,13 @@ namespace AutoCallLocker.Tests
                 Write("accelerometer", "0 0.9 0.1");
 
                 test.PerformClick();
-                Assert.True(WaitFor(() => indicator.Text == " L " && test.BackColor != System.Drawing.Color.DarkGray));
+                Assert.True(WaitFor(() => indicator.Text == " L " && test.BackColor != Color.DarkGray));
                 Assert.Equal(0, Touchlock);
                 Write("accelerometer", "0 0.2 0.9");
                 Assert.True(WaitFor(() => indicator.Text == " U "));
 
                 test.PerformClick();
-                Assert.Equal(System.Drawing.Color.DarkGray, test.BackColor);
+                Assert.Equal(Color.DarkGray, test.BackColor);
                 Write("accelerometer", "0 0.9 0.1");
                 Pump(300);
                 Assert.Equal(" U ", indicator.Text);

@@ -1,13 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
-using System.Data;
 using System.Windows.Forms;
 using System.Threading;
 
 using AutoCallLocker;
 using ManagedService;
-using ACLSettings;
 using Microsoft.Win32;
 
 namespace ACLSettings

@@ -130,8 +130,7 @@ namespace AutoCallLocker
                 LightSensor.LightSensorGetIlluminance(ref illuminance);
                 // Illuminance is put on a log scale, ten times the natural log. For example, 100
                 // becomes 46. A reading of 0 counts as 1, so darkness gives 0.
-                int lightSensorValue = (int)(10 * Math.Log(Math.Max(illuminance, 1)));
-                return lightSensorValue;
+                return (int)(10 * Math.Log(Math.Max(illuminance, 1)));
             }
         }
 
@@ -190,9 +189,9 @@ namespace AutoCallLocker
             }
         }
 
-        public static AutoCallLocker.SamsungMobileSdk.Accelerometer.Vector GetDegreeValues(AutoCallLocker.SamsungMobileSdk.Accelerometer.Vector accVector)
+        public static Accelerometer.Vector GetDegreeValues(Accelerometer.Vector accVector)
         {
-            AutoCallLocker.SamsungMobileSdk.Accelerometer.Vector accDegreeVector = new AutoCallLocker.SamsungMobileSdk.Accelerometer.Vector();
+            Accelerometer.Vector accDegreeVector = new Accelerometer.Vector();
 
 
             // Only y is converted, so x and z stay 0. With y = 0.5 the tilt is 45 degrees.
@@ -200,11 +199,11 @@ namespace AutoCallLocker
             return accDegreeVector;
         }
 
-        private static bool MustLockOnAccelerometer(AutoCallLocker.SamsungMobileSdk.Accelerometer.Vector accVector)
+        private static bool MustLockOnAccelerometer(Accelerometer.Vector accVector)
         {
             // The accelerometer check asks to lock once the filtered tilt reaches
             // AccelerometerAngle in either direction.
-            if (Math.Abs(BackgroundService.GetDegreeValues(accVector).y) < Settings.AccelerometerAngle)
+            if (Math.Abs(GetDegreeValues(accVector).y) < Settings.AccelerometerAngle)
                 return false;
             return true;
         }
@@ -352,7 +351,7 @@ namespace AutoCallLocker
         }
         #endregion
 
-        private void SetNewLockStatus(int lightSensor, AutoCallLocker.SamsungMobileSdk.Accelerometer.Vector accVector)
+        private void SetNewLockStatus(int lightSensor, Accelerometer.Vector accVector)
         {
             ///If no test mode then don't force locking status, get from device
             if (!TestMode)
@@ -381,13 +380,13 @@ namespace AutoCallLocker
             {
                 lockOnAccelerometer = MustLockOnAccelerometer(_filter.MovingAverageAccelerometer);
             }
-                // The light sensor locks on its own when the filtered value is below
-                // LightIntensity. Either sensor alone is enough to lock.
-                bool lockOnLight = false;
-                if ((Settings.UseLightSensor) && (_filter.MovingAverageLightSensor < Settings.LightIntensity))
-                {
-                    lockOnLight = true;
-                }
+            // The light sensor locks on its own when the filtered value is below
+            // LightIntensity. Either sensor alone is enough to lock.
+            bool lockOnLight = false;
+            if ((Settings.UseLightSensor) && (_filter.MovingAverageLightSensor < Settings.LightIntensity))
+            {
+                lockOnLight = true;
+            }
             if (lockOnAccelerometer||lockOnLight)
             {
                 LockPhone();
@@ -403,7 +402,7 @@ namespace AutoCallLocker
         private void RefreshSamples(object sender, EventArgs e)
         {
             int lightSensorVal = LightSensorVal;
-            AutoCallLocker.SamsungMobileSdk.Accelerometer.Vector accVector = AccVector;
+            Accelerometer.Vector accVector = AccVector;
 
             // KeepUnlocked overrides the sensors on every tick.
             if (Settings.KeepUnlocked)
@@ -423,11 +422,11 @@ namespace AutoCallLocker
             {
                 if (on)
                 {
-                    AutoCallLocker.SamsungMobileSdk.OmniaPower.ScreenOn();
+                    OmniaPower.ScreenOn();
                 }
                 else
                 {
-                    AutoCallLocker.SamsungMobileSdk.OmniaPower.ScreenOff();
+                    OmniaPower.ScreenOff();
                 }
             }
         }
@@ -436,7 +435,7 @@ namespace AutoCallLocker
         {
             if (Settings.ToggleSpeakerPhone)
             {
-                AutoCallLocker.SamsungMobileSdk.PhoneControl.EnableSpeakerPhone(on);
+                PhoneControl.EnableSpeakerPhone(on);
             }
         }
 
@@ -456,7 +455,7 @@ namespace AutoCallLocker
             #region HapticFeedback
             if (Settings.EnableHapticFeedback)
             {
-                AutoCallLocker.SamsungMobileSdk.Vibrator.Vibrate(Settings.HapticFeedbackTime);
+                Vibrator.Vibrate(Settings.HapticFeedbackTime);
             }
             #endregion
 

@@ -81,7 +81,7 @@ namespace AutoCallLocker
             SetTxtSensorCursorToTextEnd();
         }
 
-        public void RefreshAccelerometerStatus(AutoCallLocker.SamsungMobileSdk.Accelerometer.Vector accVector, AutoCallLocker.SamsungMobileSdk.Accelerometer.Vector filteredVector)
+        public void RefreshAccelerometerStatus(SamsungMobileSdk.Accelerometer.Vector accVector, SamsungMobileSdk.Accelerometer.Vector filteredVector)
         {
 
             _X.Refresh(accVector.x);

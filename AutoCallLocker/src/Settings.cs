@@ -5,8 +5,6 @@ using System.IO;
 using System.Reflection;
 using System.Xml;
 
-using Microsoft.WindowsMobile.Status;
-
 namespace AutoCallLocker
 {
 	/// <summary>
@@ -70,9 +68,9 @@ namespace AutoCallLocker
 				// XML
 				FileInfo info = new FileInfo(_settingsPath);
 				// A read-only flag is cleared here so a later Save can overwrite the file.
-				if((info.Attributes & System.IO.FileAttributes.ReadOnly) == System.IO.FileAttributes.ReadOnly)
+				if((info.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
 				{
-					info.Attributes -= System.IO.FileAttributes.ReadOnly;
+					info.Attributes -= FileAttributes.ReadOnly;
 				}
 				XmlDocument xmlDoc = new XmlDocument();
 				// With no resolver, external DTDs and entities in the file are not fetched.
@@ -248,7 +246,7 @@ namespace AutoCallLocker
 			}
 			set
 			{
-				_settings.Set(SettingsID.HapticFeedbackTime.ToString(), value.ToString().ToLower());
+				_settings.Set(SettingsID.HapticFeedbackTime.ToString(), value.ToString());
 			}
 		}
 		/// <summary>

@@ -392,7 +392,7 @@ namespace AutoCallLocker
         {
             // A running timer is stopped first so a second start never leaves two Tick handlers
             // attached.
-            if (_updateTestButtonTimer.Enabled == true)
+            if (_updateTestButtonTimer.Enabled)
             {
                 StopTestButtonTimer();
             }
@@ -484,7 +484,7 @@ namespace AutoCallLocker
             // Blink: DarkGray becomes Black, then blue rises by 20 each tick (0, 20, ... 240) and
             // wraps to 0 past 255. Red and green stay 0, so the colour never returns to DarkGray
             // while testing.
-            if (_backGroundService.TestMode == true)
+            if (_backGroundService.TestMode)
             {
                 if (lastColor == Color.DarkGray)
                 {
@@ -528,7 +528,7 @@ namespace AutoCallLocker
 
         private void btnTestSettings_Click(object sender, EventArgs e)
         {
-            if (_backGroundService.TestMode != true)
+            if (!_backGroundService.TestMode)
             {
                 StartTestMode();
             }
@@ -579,7 +579,7 @@ namespace AutoCallLocker
             Settings.LoadOnSystemStart = this.cbLoadOnsystemStart.Checked;
             // The autostart entry follows the box under the fixed name "AutoCallLocker", so
             // unchecking removes it.
-            if (Settings.LoadOnSystemStart == true)
+            if (Settings.LoadOnSystemStart)
             {
                 SystemUtils.CreateAutoStartEntry("AutoCallLocker");
             }
@@ -597,7 +597,7 @@ namespace AutoCallLocker
         {
             // Test mode is stopped and Settings saved before the service is told; Hide passes
             // false and Close passes true.
-            if (_backGroundService.TestMode == true)
+            if (_backGroundService.TestMode)
             {
                 StopTestMode();
             }
@@ -645,7 +645,7 @@ namespace AutoCallLocker
         private void StartupForm_Closing(object sender, CancelEventArgs e)
         {
             // This also covers the Close button, which does not stop test mode itself.
-            if (_backGroundService.TestMode == true)
+            if (_backGroundService.TestMode)
             {
                 StopTestMode();
             }  

@@ -12,7 +12,7 @@ namespace ManagedService
         public static  void SendMessage(String serviceGuid, Int32 message, Int32 Wparam, Int32 Lparam)
         {
             IntPtr serviceWindow = SystemUtils.FindWindow(IntPtr.Zero, serviceGuid);
-            Microsoft.WindowsCE.Forms.Message msg = Microsoft.WindowsCE.Forms.Message.Create(serviceWindow, message, new IntPtr(Wparam), new IntPtr(Lparam));
+            Message msg = Message.Create(serviceWindow, message, new IntPtr(Wparam), new IntPtr(Lparam));
             // Send waits until the service's window procedure has handled the message; the Post
             // overload below queues it and returns at once.
             MessageWindow.SendMessage(ref msg);
@@ -30,7 +30,7 @@ namespace ManagedService
             // A zero handle would post to the calling thread's own queue, so nothing is posted.
             if (serviceWindow == IntPtr.Zero)
                 return;
-            Microsoft.WindowsCE.Forms.Message msg = Microsoft.WindowsCE.Forms.Message.Create(serviceWindow, message, new IntPtr(Wparam), new IntPtr(Lparam));
+            Message msg = Message.Create(serviceWindow, message, new IntPtr(Wparam), new IntPtr(Lparam));
             MessageWindow.PostMessage(ref msg);
         }
 
